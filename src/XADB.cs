@@ -46,7 +46,16 @@ namespace Sage.XA
                 // XadbKey; opening a file that was keyed differently fails here.
                 cons.SetPassword(XadbKey.KEY);
 				Trace.TraceInformation("XADB: Opening file - {0}", cons.ConnectionString);
+				// A new register gets its tables, written through the same keyed connection.
+				bool isNew = !File.Exists(Path.Combine(path, DB_NAME));
 				cons.Open();
+				if (isNew)
+				{
+					SQLiteCommand cmd = cons.CreateCommand();
+					cmd.CommandText = Properties.Resources.xadb;
+					cmd.ExecuteNonQuery();
+					cmd.Dispose();
+				}
 			}
 			catch (Exception ex)
 			{

@@ -72,5 +72,15 @@ namespace Sage.XA.Properties {
                 return ResourceManager.GetString("AppsMenuName", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to -- The register of installed add-ons, created by XADB when its file is new.
+        ///CREATE TABLE GeneralAppInfo (uniqID TEXT, [rest of string was truncated]&quot;;.
+        /// </summary>
+        internal static string xadb {
+            get {
+                return ResourceManager.GetString("xadb", resourceCulture);
+            }
+        }
     }
 }
