@@ -731,7 +731,7 @@ namespace Sage.XA
 			cmd.Parameters.AddWithValue("@seq", lSequence);
 			cmd.Parameters.AddWithValue("@lang", strLangID);
 			Object o = cmd.ExecuteScalar();
-			if (string.IsNullOrEmpty(o.ToString()))
+			if (o == null || string.IsNullOrEmpty(o.ToString()))
 			{
 				// no result
 				str = @"";
@@ -765,7 +765,7 @@ namespace Sage.XA
 			cmd.Parameters.AddWithValue("@lang", strLangID);
 			Object o = cmd.ExecuteScalar();
 
-			if (string.IsNullOrEmpty(o.ToString()))
+			if (o == null || string.IsNullOrEmpty(o.ToString()))
 			{
 				if (strLangID != "ENG")
 				{
@@ -822,7 +822,7 @@ namespace Sage.XA
 				cmd.Parameters.AddWithValue("@lang", strLangID);
 				Object o = cmd.ExecuteScalar();
 
-				if (string.IsNullOrEmpty(o.ToString()))
+				if (o == null || string.IsNullOrEmpty(o.ToString()))
 				{
 					if (strLangID != "ENG")
 					{
