@@ -13,7 +13,6 @@ namespace Sage.XA
         public const string ROTO_NAME = "roto.dat";
 
         private TextWriter tw;
-        private string path;
 
         /// <summary>
         /// Constructor
@@ -21,7 +20,6 @@ namespace Sage.XA
         /// <param name="path">Folder in which roto.dat is created</param>
         public RotoFile(string path)
         {
-            this.path = path;
             // Overwrites any existing roto.dat in path.
             tw = new StreamWriter(Path.Combine(path, ROTO_NAME));
         }

@@ -13,7 +13,6 @@ namespace Sage.XA
         public const string RPTINI_NAME = "xarpt.ini";
 
         private TextWriter tw;
-        private string path;
 
         /// <summary>
         /// Constructor
@@ -21,7 +20,6 @@ namespace Sage.XA
         /// <param name="path">Folder in which xarpt.ini is created</param>
         public RptIniFile(string path)
         {
-            this.path = path;
             // Overwrites any existing xarpt.ini in path.
             tw = new StreamWriter(Path.Combine(path, RPTINI_NAME));
         }

@@ -13,7 +13,6 @@ namespace Sage.XA
         public const string SECRSC_NAME = "secrsc.dat";
 
         private TextWriter tw;
-        private string path;
 
         /// <summary>
         /// Constructor
@@ -21,7 +20,6 @@ namespace Sage.XA
         /// <param name="path">Folder in which secrsc.dat is created</param>
         public SecRscFile(string path)
         {
-            this.path = path;
             // Overwrites any existing secrsc.dat in path.
             tw = new StreamWriter(Path.Combine(path, SECRSC_NAME));
         }
