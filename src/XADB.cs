@@ -12,8 +12,8 @@ namespace Sage.XA
 {
 	/// <summary>
 	/// Local SQLite register of installed add-ons for one company. A caller-driven transaction, if
-	/// one is open, wraps the calls; AddApp and RemoveApp log errors and continue, so they do not
-	/// roll back on their own.
+	/// one is open, wraps the calls; AddApp and RemoveApp log an error and rethrow it, so that the
+	/// caller's transaction can roll back.
 	/// </summary>
 	internal class XADB
 	{
@@ -526,6 +526,7 @@ namespace Sage.XA
 			catch (Exception ex)
 			{
 				Trace.TraceError("XADB:AddApp:{0}", ex.Message);
+				throw ex;
 			}
 			finally
 			{
@@ -621,6 +622,7 @@ namespace Sage.XA
 			catch (Exception ex)
 			{
 				Trace.TraceError("XADB:RemoveApp:{0}:{1}", UID, ex.Message);
+				throw ex;
 			}
 			finally
 			{

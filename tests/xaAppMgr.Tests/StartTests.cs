@@ -235,7 +235,7 @@ namespace Sage.XA
         }
 
         [Fact]
-        public void MenuTextThatBreaksAGrpLineIsRefusedByCcgrpAndRolledBack()
+        public void InstallThatFailsMidwayIsRefusedAndRolledBack()
         {
             Assert.Equal(0, Xa("install", Addon("orders", ORDERS)).Item1);
             string before = Xa("list").Item2;
@@ -245,6 +245,12 @@ namespace Sage.XA
             Assert.Contains("cannot parse: title = \"Say \"hi\"\"", bad.Item3);
             Assert.Equal(before, Xa("list").Item2);
             Assert.Equal(0L, Rows("bad-app"));
+
+            Tuple<int, string, string> noDescription = Xa("install", Addon("nodesc", Free("nodesc-app", "Menu") + "<description><ENG>gone.rtf</ENG></description>"));
+            Assert.Equal(1, noDescription.Item1);
+            Assert.Contains("gone.rtf", noDescription.Item3);
+            Assert.Equal(before, Xa("list").Item2);
+            Assert.Equal(0L, Rows("nodesc-app"));
         }
 
         [Fact]
