@@ -911,6 +911,7 @@ namespace Sage.XA
 
 					}
 				}
+				rdr.Close();
 			}
 			catch(Exception ex)
 			{
@@ -1038,14 +1039,14 @@ namespace Sage.XA
 		{
 			// write the xmenu
 			SQLiteCommand cmd = cons.CreateCommand();
-			// Each suite menu that some add-on hangs under is written once. The reader is never
-			// closed before Dispose.
+			// Each suite menu that some add-on hangs under is written once.
 			cmd.CommandText = "SELECT DISTINCT parentAccpacID FROM GroupInfo WHERE parentAccpacID <> \"\"";
 			SQLiteDataReader rdr = cmd.ExecuteReader();
 			while (rdr.Read())
 			{
 				grpFile.WriteXmenu(rdr["parentAccpacID"].ToString());
 			}
+			rdr.Close();
 
 			cmd.Dispose();
 		}
@@ -1097,6 +1098,7 @@ namespace Sage.XA
 						break;
 				}
 			}
+			rdr.Close();
 
 			cmd.Dispose();
 		}
@@ -1117,6 +1119,7 @@ namespace Sage.XA
 				{
 					rotoFile.WriteEntry(rdr["rotoID"].ToString(), "COMOBJECT", rdr["objName"].ToString());
 				}
+				rdr.Close();
 			}
 			finally
 			{
@@ -1141,6 +1144,7 @@ namespace Sage.XA
 				{
 					rotoFile.WriteEntry(rdr["rotoID"].ToString(), "VIEW", rdr["objName"].ToString());
 				}
+				rdr.Close();
 			}
 			finally
 			{
@@ -1166,6 +1170,7 @@ namespace Sage.XA
 				{
 					rotoFile.WriteSubclassEntry(rdr["rotoID"].ToString(), "VIEW", rdr["objName"].ToString(), rdr["subClassViewID"].ToString());
 				}
+				rdr.Close();
 			}
 			finally
 			{
@@ -1189,6 +1194,7 @@ namespace Sage.XA
 				{
 					secRscFile.WriteEntry(rdr["rscID"].ToString(), rdr["description"].ToString());
 				}
+				rdr.Close();
 			}
 			finally
 			{
@@ -1211,6 +1217,7 @@ namespace Sage.XA
 				{
 					rptIniFile.WriteSection(rdr["content"].ToString());
 				}
+				rdr.Close();
 			}
 			finally
 			{
@@ -1232,6 +1239,7 @@ namespace Sage.XA
 				{
 					list.Add(rdr["subClassModule"].ToString());
 				}
+				rdr.Close();
 			}
 			finally
 			{
