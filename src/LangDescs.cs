@@ -56,8 +56,8 @@ namespace Sage.XA
             string  description = null;
             for (int i = 0; i < descList.Count && description == null; ++i)
             {
-                // Case-sensitive exact match.
-                if (descList[i].LangId.Equals(langId))
+                // Stored codes are upper-cased, so the code looked up is too.
+                if (descList[i].LangId.Equals(langId.ToUpper()))
                     description = descList[i].Description;
             }
             // Falls back to ENG once. The recursion stops because langId then equals ENG. If ENG
