@@ -121,7 +121,7 @@ namespace Sage.XA
             get { return objId; }
         }
 
-        LangDescs descriptions;
+        LangDescs descriptions = new LangDescs();
 
         internal LangDescs Descriptions
         {
