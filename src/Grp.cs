@@ -209,7 +209,7 @@ namespace Sage.XA
                                 Util.GetOptionalNodeText(node, TAG_ICON),
                                 Util.GetOptionalNodeText(node, TAG_ICONOLD),
                                 GetHideIds(node),
-                                GetSecurityResouces(node));
+                                GetSecurityResources(node));
             } else if (node.Name.Equals(Grp.SECTION_ITEM, StringComparison.OrdinalIgnoreCase)) {
                 InitForItem(node.SelectSingleNode(TAG_OBJECTID).InnerText, 
                                 Util.GetOptionalNodeText(node, TAG_PARENTID), 
@@ -217,7 +217,7 @@ namespace Sage.XA
                                 Util.GetOptionalNodeText(node, TAG_ICON),
                                 Util.GetOptionalNodeText(node, TAG_ICONOLD),
                                 GetHideIds(node), 
-                                GetSecurityResouces(node));
+                                GetSecurityResources(node));
             }
             // Every kind needs a desc child; its children's element names are used as language
             // codes, e.g. an element named en with text Orders becomes the pair EN / Orders.
@@ -230,7 +230,7 @@ namespace Sage.XA
         /// Collects rsc/rscid texts, upper-cased, in document order; returns null, not an empty
         /// array, when none exist.
         /// </summary>
-        private string[] GetSecurityResouces(XmlNode node)
+        private string[] GetSecurityResources(XmlNode node)
         {
             string[] secRsc = null;
             XmlNodeList secRscNodes = node.SelectNodes(string.Format("{0}/{1}", 

@@ -11,7 +11,7 @@ namespace Sage.XA
     class GrpFile
     {
         public const String GRP_MENU_ID = "XA0000";
-        public const String GRP_MENU_PRARENTID = "DESKTOP";
+        public const String GRP_MENU_PARENTID = "DESKTOP";
 
         // Hardcoded constants
         public const string GRP_TXTNAME = "grp.txt";
@@ -83,7 +83,7 @@ namespace Sage.XA
                 // The flag is set before writing because WriteMenu and WriteItem call back into
                 // this method. Setting it afterwards would recurse without end.
                 xaAppWritten = true;
-                WriteMenu(GRP_MENU_ID, Properties.Resources.AppsMenuName, "", GRP_MENU_PRARENTID);
+                WriteMenu(GRP_MENU_ID, Properties.Resources.AppsMenuName, "", GRP_MENU_PARENTID);
                 // The app-manager item sits under CS0000, the same menu given to XMENU.
                 WriteItem("XA1001", Properties.Resources.AppManagerName, "APPMGR", "CS0000", "XA1001", null);
             }

@@ -428,20 +428,20 @@ namespace Sage.XA
             }
         }
 
-        LangDescs errordDscriptionFiles;
+        LangDescs errorDescriptionFiles;
         public LangDescs ErrorDescriptionFiles
         {
             get {
-                if (errordDscriptionFiles == null) {
-                    errordDscriptionFiles = new LangDescs();
+                if (errorDescriptionFiles == null) {
+                    errorDescriptionFiles = new LangDescs();
                     XmlNode descNode = xmlDoc.SelectSingleNode(String.Format("{0}/{1}", Manifest.TAG_ROOT, Manifest.TAG_ERRORDESCRIPTION));
                     if (descNode != null) {
                         foreach (XmlNode node in descNode.ChildNodes) {
-                            errordDscriptionFiles.Add(node.Name, node.InnerText);
+                            errorDescriptionFiles.Add(node.Name, node.InnerText);
                         }
                     }
                 }
-                return errordDscriptionFiles;
+                return errorDescriptionFiles;
             }
         }
 

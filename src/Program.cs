@@ -159,7 +159,7 @@ namespace Sage.XA
             try
             {
                 xadb.GrpWriteXmenu(grpFile);
-                xadb.GrpWriteaAllEntries(grpFile, true);
+                xadb.GrpWriteAllEntries(grpFile, true);
                 grpFile.Generate();
             }
             finally
