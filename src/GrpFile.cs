@@ -164,17 +164,17 @@ namespace Sage.XA
             // build the same line.
             switch (progType)
             {
-                case "AVB":
+                case Grp.TYPE_AVB:
                     cmdline = String.Format("\\\"$pluswin$\\\\{0}{1}\\\\{2}\\\"",
                                 appId, appVersion, file);
                     break;
 
-                case "EXE":
+                case Grp.TYPE_EXE:
                     cmdline = String.Format("\\\"$pluswin$\\\\{0}{1}\\\\{2}\\\"",
                                 appId, appVersion, file);
                     break;
 
-                case "RPT":
+                case Grp.TYPE_RPT:
                     // Runs XARPT.exe from the XA1001 folder under the app's folder and passes file
                     // as its argument.
                     cmdline = String.Format("\\\"$pluswin$\\\\{0}{1}\\\\XA1001\\\\XARPT.exe\\\" {2}",

@@ -524,15 +524,15 @@ namespace Sage.XA
             Grp grp;
 
             tmpGrpList = new List<Grp>();
-            nodeList = xmlDoc.GetElementsByTagName("grp");
+            nodeList = xmlDoc.GetElementsByTagName(Grp.TAG_GRP);
             if (nodeList.Count > 0) {
                 // Only the first grp element is used, and only its ITEM, MENU and PROGRAM
                 // children; other children are ignored.
                 foreach (XmlNode node in nodeList[0].ChildNodes)
                 {
-                    if (node.Name.Equals("ITEM", StringComparison.OrdinalIgnoreCase)
-                        || node.Name.Equals("MENU", StringComparison.OrdinalIgnoreCase) 
-                        || node.Name.Equals("PROGRAM", StringComparison.OrdinalIgnoreCase))
+                    if (node.Name.Equals(Grp.SECTION_ITEM, StringComparison.OrdinalIgnoreCase)
+                        || node.Name.Equals(Grp.SECTION_MENU, StringComparison.OrdinalIgnoreCase) 
+                        || node.Name.Equals(Grp.SECTION_PROGRAM, StringComparison.OrdinalIgnoreCase))
                     {
                         grp = new Grp(node);
                         // Entries without their key field are dropped.
@@ -557,7 +557,7 @@ namespace Sage.XA
 
             tmpRotoList = new List<Roto>();
 
-            nodeList = xmlDoc.GetElementsByTagName("roto");
+            nodeList = xmlDoc.GetElementsByTagName(Roto.TAG_ROTO);
             if (nodeList.Count > 0) {
                 // Only the first roto element is read; every child goes to Roto, and empty results
                 // are dropped.

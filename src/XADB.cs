@@ -155,7 +155,7 @@ namespace Sage.XA
 					cmd.Parameters.AddWithValue("@minorVer", manifest.MinorVer);
 					cmd.Parameters.AddWithValue("@build", manifest.Build);
 					cmd.Parameters.AddWithValue("@revision", manifest.Revision);
-					cmd.Parameters.AddWithValue("@Type", manifest.AppType == @"xaapp" ? APPTYPE_XAAPP : APPTYPE_MODULE);
+					cmd.Parameters.AddWithValue("@Type", manifest.AppType == Manifest.APPTYPE_XAAPP ? APPTYPE_XAAPP : APPTYPE_MODULE);
 					cmd.Parameters.AddWithValue("@activation", manifest.Activation);
 					cmd.Parameters.AddWithValue("@addOn", EncodeAppRequirements(manifest.AddOn));
 					cmd.Parameters.AddWithValue("@moduleID", manifest.ModuleID);
@@ -309,7 +309,7 @@ namespace Sage.XA
 					// Entries that launch a program (AVB, RPT, EXE, OCX) are stored with section
 					// ITEM and get a generated objID; any other entry keeps its own section and
 					// ObjId.
-					itemHasProgram = (g.ProgramType == "AVB" || g.ProgramType == "RPT" || g.ProgramType == "EXE" || g.ProgramType == "OCX");
+					itemHasProgram = (g.ProgramType == Grp.TYPE_AVB || g.ProgramType == Grp.TYPE_RPT || g.ProgramType == Grp.TYPE_EXE || g.ProgramType == Grp.TYPE_OCX);
 
 					// insert the sql stmt
 					sqlstmt = "INSERT INTO GroupInfo (uniqID, section, menuID, parentID, parentAccpacID, file, programType, icon, iconold, rsc, objID, generatedID) VALUES";
@@ -324,7 +324,7 @@ namespace Sage.XA
 					objID = getNextRotoID();
 
 					cmd.Parameters.AddWithValue("@UID", manifest.UniqID);
-					cmd.Parameters.AddWithValue("@section", itemHasProgram ? "ITEM" : g.Section);
+					cmd.Parameters.AddWithValue("@section", itemHasProgram ? Grp.SECTION_ITEM : g.Section);
 					cmd.Parameters.AddWithValue("@menuID", g.MenuId);
 					cmd.Parameters.AddWithValue("@parentID", g.ParentId);
 					cmd.Parameters.AddWithValue("@parentAccpacID", g.ParentAccpacId);
@@ -337,31 +337,31 @@ namespace Sage.XA
 					cmd.Parameters.AddWithValue("@generatedID", groupID);
 
 					// insert roto for implicit viewid
-					if (g.ProgramType == "AVB")
+					if (g.ProgramType == Grp.TYPE_AVB)
 					{
 						// AVB, RPT and EXE all run through XARUN.EXE under the generated objID.
 						// OCX instead registers g.File itself as a COM object.
-						Roto roto = new Roto(objID, "VIEW", "XARUN.EXE");
+						Roto roto = new Roto(objID, Roto.TYPE_VIEW, Roto.XAOBJ_AVB);
 						rotoList.Add(roto);
 					}
-					else if (g.ProgramType == "RPT")
+					else if (g.ProgramType == Grp.TYPE_RPT)
 					{
-						Roto roto = new Roto(objID, "VIEW", "XARUN.EXE");
+						Roto roto = new Roto(objID, Roto.TYPE_VIEW, Roto.XAOBJ_RPT);
 						rotoList.Add(roto);
 					}
-					else if (g.ProgramType == "EXE")
+					else if (g.ProgramType == Grp.TYPE_EXE)
 					{
-						Roto roto = new Roto(objID, "VIEW", "XARUN.EXE");
+						Roto roto = new Roto(objID, Roto.TYPE_VIEW, Roto.XAOBJ_EXE);
 						rotoList.Add(roto);
 					}
-					else if (g.ProgramType == "OCX")
+					else if (g.ProgramType == Grp.TYPE_OCX)
 					{
-						Roto roto = new Roto(objID, "COMOBJECT", g.File);
+						Roto roto = new Roto(objID, Roto.TYPE_COMOBJECT, g.File);
 						rotoList.Add(roto);
 					}
 
 					// do the menu ID mapping
-					if (g.Section == "MENU")
+					if (g.Section == Grp.SECTION_MENU)
 					{
 						MenuIDMap map = new MenuIDMap();
 						map.uniqID = manifest.UniqID;
@@ -998,7 +998,7 @@ namespace Sage.XA
 		/// <param name="strAccpacParent"></param>
 		private string getParent(string strGrpParent, string strAccpacParent)
 		{
-			string str = "XA0000";
+			string str = GrpFile.GRP_MENU_ID;
 
 			if (string.IsNullOrEmpty(strAccpacParent))
 			{
@@ -1065,16 +1065,16 @@ namespace Sage.XA
 			{
 				switch (rdr["section"].ToString())
 				{
-					case "MENU":
+					case Grp.SECTION_MENU:
 						// Menu text is always the ENG description, whatever the user's language.
 						grpFile.WriteMenu(rdr["generatedID"].ToString(), GetDescription(rdr.GetInt64(rdr.GetOrdinal("sequence")), "ENG"), rdr["icon"].ToString(), getParent(rdr["parentID"].ToString(), rdr["parentAccpacID"].ToString()));
 						break;
 
-					case "PROGRAM":
+					case Grp.SECTION_PROGRAM:
 						grpFile.WriteProgram(rdr["generatedID"].ToString(), GetDescription(rdr.GetInt64(rdr.GetOrdinal("sequence")), "ENG"), getParent(rdr["parentID"].ToString(), rdr["parentAccpacID"].ToString()), rdr["programType"].ToString(), rdr["file"].ToString(), DecodeStringArray(rdr["rsc"].ToString()), false);
 						break;
 
-					case "ITEM":
+					case Grp.SECTION_ITEM:
 						string strIconFilename;
 						// The old icon is used only when one was given and useNewIcon is false;
 						// otherwise the entry uses the icon column.
@@ -1117,7 +1117,7 @@ namespace Sage.XA
 				SQLiteDataReader rdr = cmd.ExecuteReader();
 				while (rdr.Read())
 				{
-					rotoFile.WriteEntry(rdr["rotoID"].ToString(), "COMOBJECT", rdr["objName"].ToString());
+					rotoFile.WriteEntry(rdr["rotoID"].ToString(), Roto.TYPE_COMOBJECT, rdr["objName"].ToString());
 				}
 				rdr.Close();
 			}
@@ -1142,7 +1142,7 @@ namespace Sage.XA
 				SQLiteDataReader rdr = cmd.ExecuteReader();
 				while (rdr.Read())
 				{
-					rotoFile.WriteEntry(rdr["rotoID"].ToString(), "VIEW", rdr["objName"].ToString());
+					rotoFile.WriteEntry(rdr["rotoID"].ToString(), Roto.TYPE_VIEW, rdr["objName"].ToString());
 				}
 				rdr.Close();
 			}
@@ -1168,7 +1168,7 @@ namespace Sage.XA
 				SQLiteDataReader rdr = cmd.ExecuteReader();
 				while (rdr.Read())
 				{
-					rotoFile.WriteSubclassEntry(rdr["rotoID"].ToString(), "VIEW", rdr["objName"].ToString(), rdr["subClassViewID"].ToString());
+					rotoFile.WriteSubclassEntry(rdr["rotoID"].ToString(), Roto.TYPE_VIEW, rdr["objName"].ToString(), rdr["subClassViewID"].ToString());
 				}
 				rdr.Close();
 			}
