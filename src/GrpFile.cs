@@ -228,7 +228,7 @@ namespace Sage.XA
             ToolLauncher tool = new ToolLauncher(CCGRP_NAME,
                 String.Format("\"{0}\" \"{1}\"",
                     Path.Combine(path, GRP_TXTNAME),
-                    Path.Combine(path, GRP_DATNAME))); ;
+                    Path.Combine(path, GRP_DATNAME)));
             tool.Run();
 
             // A non-zero exit raises an exception carrying the tool's output as the message.

@@ -120,9 +120,7 @@ namespace Sage.XA
                 if (appNames == null)
                 {
                     appNames = new LangDescs();
-                    XmlNodeList n = xmlDoc.GetElementsByTagName(Manifest.TAG_NAME);
-                    // Only a name element directly under the root is read; the node list on the
-                    // line above is not used.
+                    // Only a name element directly under the root is read.
                     XmlNode nameNode = xmlDoc.SelectSingleNode(String.Format("{0}/{1}",Manifest.TAG_ROOT, Manifest.TAG_NAME));
                     if (nameNode != null)
                     {

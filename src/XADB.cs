@@ -375,11 +375,10 @@ namespace Sage.XA
 
 					if (affectedRows == 1)
 					{
-						SQLiteCommand cmd2 = new SQLiteCommand();
 						string sqlstmt2 = "";
 
 						// get the lastest row id of the inserted group
-						cmd2 = cons.CreateCommand();
+						SQLiteCommand cmd2 = cons.CreateCommand();
 						// max(sequence) is taken as the row just inserted, which holds only while
 						// no other writer inserts between these statements. If the insert affected
 						// no row, seqNum keeps its previous value.
